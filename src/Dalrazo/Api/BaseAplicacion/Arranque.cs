@@ -18,7 +18,6 @@ using Microsoft.Extensions.Options;
 using Dalrazo.ComunesApi.Atributos;
 using Dalrazo.ComunesApi.Conversores;
 using Dalrazo.ComunesApi.Middlewares;
-using Dalrazo.ComunesApi.Modelos;
 using Dalrazo.ComunesApi.Configuracion;
 using Dalrazo.ComunesApi.Servicios;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
@@ -70,6 +69,8 @@ namespace Dalrazo.Api.BaseAplicacion
             p_servicios.AddSingleton<ProveedorDeParametrosDeValidacionDelTokenDeAcceso>();
             p_servicios.AddSingleton<ProveedorDeParametrosDeValidacionDelTokenDeRefresco>();
             p_servicios.AddSingleton<ProveedorDeParametrosDeValidacionDelTokenDeCambioDePassword>();
+            // Default API information; a module that registers its own later wins.
+            p_servicios.AddSingleton<InformacionDelApi>();
 
             // Configuracion de los tokens
             configuracion.GetSection("Login:Jwt").Bind(opcionesDeJwt);
@@ -96,7 +97,7 @@ namespace Dalrazo.Api.BaseAplicacion
                 
             p_servicios.AddHttpContextAccessor();
             p_servicios.ConfiguraIdioma();
-            p_servicios.IncluyeVersionado();
+            p_servicios.ConfigurarVersionado();
             p_servicios.InicializaDocumentacion(opcionesDocumentacion);
             IMvcBuilder v_miMvcBulider = p_servicios.AddMvc();
 

@@ -1,0 +1,7 @@
+namespace Dalrazo.ComunesApi.Configuracion
+{
+    /// <summary>Opciones de la sección "Login".</summary>
+    public class OpcionesDeConexionBd
+    {
+    }
+}
