@@ -37,7 +37,9 @@ namespace Dalrazo.ComunesApi.Conversores
                 case JsonTokenType.False:
                     return p_lector.GetBoolean();
                 case JsonTokenType.Number:
-                    return p_lector.TryGetInt64(out long v_entero) ? v_entero : p_lector.GetDouble();
+                    if (p_lector.TryGetInt64(out long v_entero))
+                        return v_entero;
+                    return p_lector.GetDouble();
                 case JsonTokenType.Null:
                     return null;
                 default:
