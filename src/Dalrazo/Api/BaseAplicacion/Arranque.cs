@@ -204,7 +204,7 @@ namespace Dalrazo.Api.BaseAplicacion
         /// Yields each non-dynamic loaded assembly that exports at least one type assignable to T
         /// other than T itself. Only assemblies already loaded are scanned.
         /// </summary>
-        private static IEnumerable<Assembly> BuscaEnsambladosConAlgun<T>()
+        internal static IEnumerable<Assembly> BuscaEnsambladosConAlgun<T>()
         {
             Assembly[] v_ensamblados = AppDomain.CurrentDomain.GetAssemblies();
 

@@ -1,8 +1,7 @@
-using System;
-using System.Linq;
 using System.Reflection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.FileProviders;
+using Dalrazo.Api.BaseAplicacion;
 
 namespace Dalrazo.ComunesApi.Middlewares
 {
@@ -14,16 +13,7 @@ namespace Dalrazo.ComunesApi.Middlewares
         /// </summary>
         public static void UseLibsStaticFiles(this IApplicationBuilder p_aplicacion)
         {
-            // Only this library and the assemblies that reference it can implement the marker.
-            Assembly v_libreria = typeof(IStaticFileLib).Assembly;
-            Assembly[] v_ensamblados = AppDomain.CurrentDomain.GetAssemblies()
-                .Where(p_ensamblado => !p_ensamblado.IsDynamic && (p_ensamblado == v_libreria ||
-                    p_ensamblado.GetReferencedAssemblies().Any(p_nombre => p_nombre.Name == v_libreria.GetName().Name)))
-                .Where(p_ensamblado => p_ensamblado.GetExportedTypes()
-                    .Any(p_tipo => p_tipo != typeof(IStaticFileLib) && typeof(IStaticFileLib).IsAssignableFrom(p_tipo)))
-                .ToArray();
-
-            foreach (Assembly v_ensamblado in v_ensamblados)
+            foreach (Assembly v_ensamblado in Arranque.BuscaEnsambladosConAlgun<IStaticFileLib>())
                 p_aplicacion.UseStaticFiles(new StaticFileOptions
                 {
                     FileProvider = new EmbeddedFileProvider(v_ensamblado, v_ensamblado.GetName().Name + ".wwwroot")
