@@ -3,6 +3,9 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -40,6 +43,23 @@ namespace Dalrazo.Api.BaseAplicacion.Tests
             Assert.Same(v_servicios1.GetService<IServicioUnico>(), v_servicios2.GetService<IServicioUnico>());
             // Only exported types are inspected.
             Assert.Null(v_servicios1.GetService<IServicioInterno>());
+        }
+
+        [Fact]
+        public async Task UnEnsambladoConUnTipoQueNoCargaNoImpideArrancar()
+        {
+            // "Parcial" exports a type whose base lives in "Falta", which is never loaded.
+            PersistedAssemblyBuilder v_falta = new PersistedAssemblyBuilder(new AssemblyName("Falta"), typeof(object).Assembly);
+            Type v_base = v_falta.DefineDynamicModule("Falta").DefineType("Falta.Base", TypeAttributes.Public).CreateType();
+            PersistedAssemblyBuilder v_parcial = new PersistedAssemblyBuilder(new AssemblyName("Parcial"), typeof(object).Assembly);
+            v_parcial.DefineDynamicModule("Parcial").DefineType("Parcial.Derivado", TypeAttributes.Public, v_base).CreateType();
+            using MemoryStream v_bytes = new MemoryStream();
+            v_parcial.Save(v_bytes);
+            Assembly.Load(v_bytes.ToArray());
+
+            using IHost v_host = Servidor.Arranca();
+            Assert.IsType<ServicioTransitorio>(v_host.Services.GetService<IServicioTransitorio>());
+            Assert.Equal(HttpStatusCode.OK, (await v_host.Cliente().GetAsync("/js/spyswaui.js")).StatusCode);
         }
 
         private static HttpRequestMessage Eco(string p_token, string p_json = "{\"nombre\":\"Ana\"}")

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Composition.Convention;
@@ -117,7 +118,18 @@ namespace Dalrazo.Api.BaseAplicacion
             // Only exported (public) types are inspected, so an internal class carrying
             // ServicioAttribute is never registered.
             IEnumerable<(Type Tipo, ServicioAttribute Atributo)> v_tiposAAgragar =
-                v_ensamblados.SelectMany(p_ensamblado => p_ensamblado.GetExportedTypes())
+                v_ensamblados.SelectMany(p_ensamblado =>
+                    {
+                        // Same tolerance as the scan: the types that did load are still inspected.
+                        try
+                        {
+                            return p_ensamblado.GetExportedTypes();
+                        }
+                        catch (ReflectionTypeLoadException ex)
+                        {
+                            return ex.Types.Where(p_tipo => p_tipo != null).ToArray();
+                        }
+                    })
                     .Select(p_tipo => (Tipo: p_tipo, Atributo: p_tipo.GetCustomAttribute<ServicioAttribute>()))
                     .Where(p => p.Atributo != null);
             
@@ -222,6 +234,12 @@ namespace Dalrazo.Api.BaseAplicacion
 						// the failed ones come back as null.
 						v_tiposExportados = ex.Types;
 					}
+					catch (FileNotFoundException)
+					{
+						// GetExportedTypes reports a type whose dependency is missing this way
+						// instead, with no list of the types that did load: the assembly is skipped.
+						v_tiposExportados = null;
+					}
 					if (v_tiposExportados != null)
 					{
 						// A null entry from a partial load would throw inside IsAssignableFrom.
@@ -252,10 +270,14 @@ namespace Dalrazo.Api.BaseAplicacion
 					{
 						v_tiposExportados = ex.Types;
 					}
+					catch (FileNotFoundException)
+					{
+						v_tiposExportados = null;
+					}
 					if (v_tiposExportados != null)
 					{
 						bool v_decoradoConT = v_tiposExportados
-                            .Any(p_tipo => p_tipo.GetCustomAttribute<T>() != null);
+                            .Any(p_tipo => p_tipo != null && p_tipo.GetCustomAttribute<T>() != null);
 
 						if (v_decoradoConT)
 							yield return v_ensamblado;

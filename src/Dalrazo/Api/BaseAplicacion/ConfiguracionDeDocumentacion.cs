@@ -30,9 +30,10 @@ namespace Dalrazo.Api.BaseAplicacion
                 // - `OneOf`... 
                 p_opcionesDeSwaggerGen.UseOneOfForPolymorphism();
 
-                // A temporary provider built from the registrations so far; services resolved from
-                // it are separate instances from the ones the running app uses.
-                ServiceProvider v_proveedorDeServicios = p_servicios.BuildServiceProvider();
+                // A temporary provider built from the registrations so far, disposed once the
+                // options are set; services resolved from it are separate instances from the ones
+                // the running app uses.
+                using ServiceProvider v_proveedorDeServicios = p_servicios.BuildServiceProvider();
                 InformacionDelApi v_informacionDelApi = v_proveedorDeServicios.GetRequiredService<InformacionDelApi>();
 				IApiVersionDescriptionProvider v_proveedorDeVersion = v_proveedorDeServicios.GetRequiredService<IApiVersionDescriptionProvider>();
 
