@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Composition.Convention;
 using System.Composition.Hosting;
-using System.Text.Json;                                                           
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
@@ -54,7 +53,7 @@ namespace Dalrazo.Api.BaseAplicacion
             raizContenido = p_configuracion.GetValue<string>(WebHostDefaults.ContentRootKey);
         }
 
-        // Este método se invoca en tiempo de ejecución. Utilice este método para add services to the container.
+        // Este método se invoca en tiempo de ejecución. Utilice este método para añadir servicios al contenedor.
         public void ConfigureServices(IServiceCollection p_servicios)
         {
             // Outside development every MVC action requires HTTPS; in development plain HTTP stays
@@ -76,7 +75,6 @@ namespace Dalrazo.Api.BaseAplicacion
             // Configuracion de los tokens
             configuracion.GetSection("Login:Jwt").Bind(opcionesDeJwt);
             
-            // ProveedorDeParametrosDeValidacionDelTokenDeAcceso
             ProveedorDeParametrosDeValidacionDelTokenDeAcceso v_proveedorDeParametrosDeValidacionDelTokenDeAcceso = 
                 new ProveedorDeParametrosDeValidacionDelTokenDeAcceso(Options.Create(opcionesDeJwt));
             // The access-token parameters are built once from the bound options and handed to the
@@ -100,7 +98,7 @@ namespace Dalrazo.Api.BaseAplicacion
             p_servicios.ConfiguraIdioma();
             p_servicios.ConfigurarVersionado();
             p_servicios.InicializaDocumentacion(opcionesDocumentacion);
-            IMvcBuilder v_miMvcBulider = p_servicios.AddMvc();
+            IMvcBuilder v_miMvcBuilder = p_servicios.AddMvc();
 
             // Each module adds its assembly as an application part so its controllers are found,
             // then registers its own services.
@@ -108,7 +106,7 @@ namespace Dalrazo.Api.BaseAplicacion
             foreach (IModulo v_modulo in v_modulos)
             {
                 Assembly v_ensamblado = v_modulo.GetType().Assembly;
-                v_miMvcBulider = v_miMvcBulider.AddApplicationPart(v_ensamblado);
+                v_miMvcBuilder = v_miMvcBuilder.AddApplicationPart(v_ensamblado);
                 v_modulo.ConfiguraServicios(p_servicios, configuracion);
             }
             
@@ -117,7 +115,7 @@ namespace Dalrazo.Api.BaseAplicacion
             
             // Only exported (public) types are inspected, so an internal class carrying
             // ServicioAttribute is never registered.
-            IEnumerable<(Type Tipo, ServicioAttribute Atributo)> v_tiposAAgragar =
+            IEnumerable<(Type Tipo, ServicioAttribute Atributo)> v_tiposAAgregar =
                 v_ensamblados.SelectMany(p_ensamblado =>
                     {
                         // Same tolerance as the scan: the types that did load are still inspected.
@@ -133,7 +131,7 @@ namespace Dalrazo.Api.BaseAplicacion
                     .Select(p_tipo => (Tipo: p_tipo, Atributo: p_tipo.GetCustomAttribute<ServicioAttribute>()))
                     .Where(p => p.Atributo != null);
             
-            foreach ((Type v_tipo, ServicioAttribute v_atributoDelTipo) in v_tiposAAgragar)
+            foreach ((Type v_tipo, ServicioAttribute v_atributoDelTipo) in v_tiposAAgregar)
             {
                 // Any Ambito value other than the three lifetimes is skipped without registering
                 // anything.
@@ -154,13 +152,12 @@ namespace Dalrazo.Api.BaseAplicacion
             p_servicios.AddControllers()
                 .AddJsonOptions(p_opciones =>
                 {
-                    JsonSerializerOptions v_opcionesJson = p_opciones.JsonSerializerOptions;
                     // ConversorDynamic is added to the controllers' JSON serializer options.
-                    v_opcionesJson.Converters.Add(new ConversorDynamic());
+                    p_opciones.JsonSerializerOptions.Converters.Add(new ConversorDynamic());
                 });
         }
 
-        // Este método se invoca en tiempo de ejecución. Utilice este método para configure the HTTP request pipeline.
+        // Este método se invoca en tiempo de ejecución. Utilice este método para configurar la tubería de peticiones HTTP.
         public void Configure(IApplicationBuilder p_aplicacion, IWebHostEnvironment p_entorno, IApiVersionDescriptionProvider p_proveedorDeVersion)
         {
             // Obliga a que se cree el InformacionDelApi...
@@ -242,7 +239,6 @@ namespace Dalrazo.Api.BaseAplicacion
 					}
 					if (v_tiposExportados != null)
 					{
-						// A null entry from a partial load would throw inside IsAssignableFrom.
 						bool v_tieneAlgunT = v_tiposExportados.Any(p_tipo => typeof(T) != p_tipo && typeof(T).IsAssignableFrom(p_tipo));
 
 						if (v_tieneAlgunT)
@@ -256,7 +252,7 @@ namespace Dalrazo.Api.BaseAplicacion
         /// </summary>
         private static IEnumerable<Assembly> BuscaEnsambladosConTiposDecoradosCon<T>() where T : Attribute
         {
-            Assembly[] v_ensamblados = AppDomain.CurrentDomain.GetAssemblies().ToArray();
+            Assembly[] v_ensamblados = AppDomain.CurrentDomain.GetAssemblies();
 
 			foreach (Assembly v_ensamblado in v_ensamblados)
 				if (!v_ensamblado.IsDynamic)
