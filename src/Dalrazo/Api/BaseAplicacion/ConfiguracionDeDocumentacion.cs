@@ -45,10 +45,10 @@ namespace Dalrazo.Api.BaseAplicacion
 						new OpenApiInfo()
 						{
 							Title = p_opcionesDeDocumentacion.Titulo,
-							            Description = v_informacionDelApi.Descripcion ?? p_opcionesDeDocumentacion.Descripcion,
+							Description = v_informacionDelApi.Descripcion ?? p_opcionesDeDocumentacion.Descripcion,
 							Version = v_descripcionDeVersion.GroupName
 						});
-                };                
+                }
 
                 // JWT Define la zona como es debido en los encabezados de las operaciones. 
                 OpenApiSecurityScheme securityScheme = new OpenApiSecurityScheme
@@ -76,7 +76,7 @@ namespace Dalrazo.Api.BaseAplicacion
 				p_opcionesDeSwaggerGen.CustomSchemaIds(NombreDeEsquema);
 				
 
-                // La documentacion se busca en al ruta configurada.
+                // La documentación se busca en la ruta configurada.
                 string v_carpeta = p_opcionesDeDocumentacion.Ruta;
                 string[] v_ficherosXml;
                 

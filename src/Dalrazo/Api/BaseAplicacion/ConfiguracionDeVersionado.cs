@@ -6,7 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Dalrazo.Api.BaseAplicacion
 {
 	
-	/// <summary>This clase prepares API for handling versions in a way advisable for REST
+	/// <summary>This class prepares the API for handling versions in a way advisable for REST
 	/// APIs.</summary>
 	public static class ConfiguracionDeVersionado
     {
