@@ -2,7 +2,8 @@ namespace System.Runtime.CompilerServices
 {
     /// <summary>
     /// The compiler locates these attributes by their full name, so these internal definitions let
-    /// it emit nullable annotations into this assembly.
+    /// it emit nullable annotations into this assembly. Temporary, until the projects that
+    /// reference this one are updated to the latest version.
     /// </summary>
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Event | AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.GenericParameter, AllowMultiple = false, Inherited = false)]
     internal sealed class NullableAttribute : Attribute
